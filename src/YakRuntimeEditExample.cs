@@ -31,9 +31,9 @@ public class YakRuntimeEditExample : MonoBehaviour
         {
             Ray ray = Camera.main.ScreenPointToRay(Input.mousePosition); //mouse position for editing
 
-            // Scale is 25/deltaTime clamped to 0.3..4; at any normal frame rate this hits the
-            // upper bound of 4.
-            yakManager.brushIntensity = brushIntensity * Mathf.Clamp(25f / Time.deltaTime, 0.3f, 4f); //intensity of editing based on frame rate to keep result consistant regradless of performance
+            // Scale is 25*deltaTime clamped to 0.3..4, so a second of brushing does the same
+            // from about 6 to 83 frames a second.
+            yakManager.brushIntensity = brushIntensity * Mathf.Clamp(25f * Time.deltaTime, 0.3f, 4f); //intensity of editing based on frame rate to keep result consistant regradless of performance
 
             //modes: 1 - length, 2 - curliness, 3 - clumps, 4 - directional clumps, 5 - edit color, 6 - grab/brush
             yakManager.EditHairs(mode, ray, new Vector2(Input.mousePosition.x, Input.mousePosition.y), Camera.main, Input.GetMouseButtonDown(0), Input.GetMouseButton(0) && !Input.GetMouseButtonDown(0), shift);
@@ -205,8 +205,7 @@ public class YakRuntimeEditExample : MonoBehaviour
             yakManager.editColor2 = true;
 
             brushIntensity = 0.7f;
-            // Mode 7 is outside the modes listed in Update's comment but still goes to EditHairs.
-            mode = 7;
+            mode = 5;
             shift = 1f;
         }
     }
