@@ -85,7 +85,7 @@ public class YakScene
                 Input.mouseButtonDown = false;
                 break;
             case "frames":
-                for (int i = 0; i < int.Parse(words[1]); i++)
+                for (int i = int.Parse(words[1]); i > 0; i--)
                 {
                     foreach (Component component in objects)
                     {

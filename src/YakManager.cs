@@ -99,20 +99,20 @@ public class YakManager : MonoBehaviour
         }
 
         // The brush sits on the ray beside the nearest root; with none in reach nothing changes.
-        YakHair nearest = null;
         float nearestDistance = brushSize;
+        float brushDistance = -1f;
         foreach (YakHair hair in hairs)
         {
-            float distance = Vector3.Distance(hair.root, ray.GetPoint(Vector3.Dot(hair.root - ray.origin, ray.direction)));
-            if (distance <= nearestDistance)
+            float along = Vector3.Dot(hair.root - ray.origin, ray.direction);
+            float distance = Vector3.Distance(hair.root, ray.GetPoint(along));
+            if (along > 0f && distance <= nearestDistance)
             {
-                nearest = hair;
                 nearestDistance = distance;
+                brushDistance = along;
             }
         }
-        if (nearest == null) return;
+        if (brushDistance < 0f) return;
 
-        float brushDistance = Vector3.Dot(nearest.root - ray.origin, ray.direction);
         directionalBrushPos = ray.GetPoint(brushDistance);
         if (!mouseDown && !mouseHeld) return;
 
