@@ -22,8 +22,7 @@ public class ObjectRotationController : MonoBehaviour
         // stops it reversing.
         rot = Mathf.Max(rot - 20f * Time.deltaTime, 0f);
 
-        // Added each frame rather than scaled by deltaTime, so the total turn depends on frame
-        // rate.
-        transform.localEulerAngles += new Vector3(0,0, mult* rot);
+        // rot is per 60th of a second; scaled by deltaTime, the total turn keeps to any frame rate.
+        transform.localEulerAngles += new Vector3(0,0, mult* rot * 60f * Time.deltaTime);
     }
 }

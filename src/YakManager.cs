@@ -5,7 +5,6 @@ using UnityEngine;
 public class YakHair
 {
     public Vector3 root;
-    public Vector3 direction;
     public float length;
     public float clump;
     public Vector3 offset;

@@ -19,15 +19,22 @@ public class YakTests
     static float Read(YakHair hair, string value) => value == "length" ? hair.length : value == "curl" ? hair.curl[1] : hair.clump;
 
     [Fact]
-    public void ClickSpinsTheObjectUntilTheSpinDecays()
+    public void ClickSpinsTheObjectUntilTheSpinDecaysAlikeAtThirtyAndSixtyFrames()
     {
-        YakScene scene = Play("click", "frames 5");
-        float turning = scene.rotation;
-        scene.Run("frames 30");
-        float stopped = scene.rotation;
-        scene.Run("frames 30");
-        Assert.True(turning > 0f && stopped > turning);
-        Assert.Equal(stopped, scene.rotation);
+        float[] turns = new float[2];
+        for (int i = 0; i < 2; i++)
+        {
+            YakScene scene = Play("click");
+            Time.deltaTime = 1f / (30 * (i + 1));
+            scene.Run("frames 5");
+            float turning = scene.rotation;
+            scene.Run("frames 30");
+            turns[i] = scene.rotation;
+            scene.Run("frames 30");
+            Assert.True(turning > 0f && turns[i] > turning);
+            Assert.Equal(turns[i], scene.rotation);
+        }
+        Assert.InRange(turns[0], turns[1] * 0.9f, turns[1]);
     }
 
     [Fact]
